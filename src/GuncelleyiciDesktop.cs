@@ -16,7 +16,7 @@ namespace SmartBoardService.Guncelleme
         const int SAYFA_GUNCELLEME = 6;
         const int ISLEM_KONTROL_ET = 1;
         const int UYGULAMA_SMART_BOARD_DESKTOP = 8;
-        private static readonly string servisUrl = "updates.service.example/smartboard";
+        private static readonly string servisUrl = Environment.GetEnvironmentVariable("SMARTBOARD_SERVIS_URL") ?? "updates.service.example/smartboard";
         static readonly HttpClient client = new HttpClient();
         static string _baglantiNoktasi = "";
 
