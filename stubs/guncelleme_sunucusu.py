@@ -23,7 +23,6 @@ def surum_parcalari(surum):
 
 
 class Isleyici(BaseHTTPRequestHandler):
-
     def gonder(self, govde, tur="application/json"):
         self.send_response(200)
         self.send_header("Content-Type", tur)
