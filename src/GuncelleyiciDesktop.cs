@@ -143,7 +143,7 @@ namespace SmartBoardService.Guncelleme
 
         private async Task SetBaglantiNoktasi()
         {
-            if (!string.IsNullOrWhiteSpace(_baglantiNoktasi)) return;
+            if (_baglantiNoktasi.StartsWith("https://")) return;
             try
             {
                 var response = await client.GetStringAsync("https://" + servisUrl + "/get");
@@ -170,8 +170,8 @@ namespace SmartBoardService.Guncelleme
                 var zipliYol = Path.Combine(GuncellemeKlasor, "guncelleme.zip");
                 LogHelper.Ekle("Guncelleyici -> GuncellemeyiIndir Güncelleme klasörü oluşturuldu");
 
-                var stream = await client.GetStreamAsync(cevapDto.DosyaUrl);
-                var fs = new FileStream(zipliYol, FileMode.Create);
+                using var stream = await client.GetStreamAsync(cevapDto.DosyaUrl);
+                using var fs = new FileStream(zipliYol, FileMode.Create);
                 await stream.CopyToAsync(fs);
                 fs.Close();
                 fs.Dispose();
@@ -188,6 +188,8 @@ namespace SmartBoardService.Guncelleme
             catch (Exception ex)
             {
                 LogHelper.Ekle("Guncelleyici -> GuncellemeyiIndir " + ex.ToString());
+                KlasorSil(GuncellemeKlasor);
+                IsDosyalarIndiriliyor = false;
             }
         }
     }

@@ -84,6 +84,21 @@ namespace SmartBoardService.Tests
         }
 
         [Fact]
+        public async Task KontrolEt_IndirmeHatasindaYarimKlasoruSilip_BayragiIndirir()
+        {
+            Directory.CreateDirectory(GuncellemeKlasor);
+            File.WriteAllText(Path.Combine(GuncellemeKlasor, "a.txt"), "yarim");
+
+            await new GuncelleyiciDesktop().KontrolEt("1.9.0");
+            for (int i = 0; i < 100 && GuncelleyiciDesktop.IsDosyalarIndiriliyor; i++)
+                await Task.Delay(100);
+
+            Assert.False(GuncelleyiciDesktop.IsDosyalarIndiriliyor);
+            Assert.False(Directory.Exists(GuncellemeKlasor));
+            Assert.Equal("eski", Oku("a.txt"));
+        }
+
+        [Fact]
         public async Task KontrolEt_SurumGuncelVeyaBossaIndirmez()
         {
             var guncelleyici = new GuncelleyiciDesktop();
