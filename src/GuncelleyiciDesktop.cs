@@ -66,19 +66,19 @@ namespace SmartBoardService.Guncelleme
                 Directory.CreateDirectory(hedefKlasorYol);
 
             var kaynakKlasorEntries = Directory.GetFileSystemEntries(kaynakKlasorYol);
-            foreach (var klasorSinifi in kaynakKlasorEntries)
+            foreach (var kaynakYol in kaynakKlasorEntries)
             {
-                if (Directory.Exists(klasorSinifi))
+                if (Directory.Exists(kaynakYol))
                 {
-                    KlasorKopyala(klasorSinifi, hedefKlasorYol + Path.GetFileName(klasorSinifi));
+                    KlasorKopyala(kaynakYol, hedefKlasorYol + Path.GetFileName(kaynakYol));
                     continue;
                 }
 
-                string hedefDosyaYol = hedefKlasorYol + Path.GetFileName(klasorSinifi);
+                string hedefDosyaYol = hedefKlasorYol + Path.GetFileName(kaynakYol);
                 if (File.Exists(hedefDosyaYol))
                     File.Delete(hedefDosyaYol);
 
-                File.Copy(klasorSinifi, hedefDosyaYol, true);
+                File.Copy(kaynakYol, hedefDosyaYol, true);
             }
         }
 
@@ -87,7 +87,7 @@ namespace SmartBoardService.Guncelleme
             if (!Directory.Exists(klasorTamYolu)) return;
 
             string[] dosyalar = Directory.GetFiles(klasorTamYolu);
-            string[] klasorSinifi = Directory.GetDirectories(klasorTamYolu);
+            string[] klasorler = Directory.GetDirectories(klasorTamYolu);
 
             foreach (var dosya in dosyalar)
             {
@@ -95,7 +95,7 @@ namespace SmartBoardService.Guncelleme
                 File.Delete(dosya);
             }
 
-            foreach (var klasor in klasorSinifi)
+            foreach (var klasor in klasorler)
                 KlasorSil(klasor);
 
             Directory.Delete(klasorTamYolu, false);
