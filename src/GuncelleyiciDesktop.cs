@@ -65,8 +65,7 @@ namespace SmartBoardService.Guncelleme
             if (!Directory.Exists(hedefKlasorYol))
                 Directory.CreateDirectory(hedefKlasorYol);
 
-            var kaynakKlasorEntries = Directory.GetFileSystemEntries(kaynakKlasorYol);
-            foreach (var kaynakYol in kaynakKlasorEntries)
+            foreach (var kaynakYol in Directory.GetFileSystemEntries(kaynakKlasorYol))
             {
                 if (Directory.Exists(kaynakYol))
                 {
