@@ -124,7 +124,7 @@ namespace SmartBoardService.Guncelleme
                     var cevapDto = JsonConvert.DeserializeObject<GuncellemeKontrolCevapDto>(cevap.Data);
                     if (cevapDto != null)
                     {
-                        if (!string.IsNullOrWhiteSpace(cevapDto?.DosyaUrl))
+                        if (!string.IsNullOrWhiteSpace(cevapDto.DosyaUrl))
                         {
                             LogHelper.Ekle("Guncelleyici -> KontrolEt Güncelleme tespit edildi");
                             GuncellemeyiIndir(cevapDto);
